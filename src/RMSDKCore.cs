@@ -19,7 +19,7 @@ namespace SentinelRMSCore
         /// <param name="state"> value = 1, enables the option 
         ///                      Value = 0, disables the option 
         ///                      value = -1, retrieves the current state.This parameter is ignored if any of the above values are not passed and current state is not modified or retrieved.</param>
-        /// <returns>unsigned int (SL_SUCCESS if successful; an error code if unsuccessful</returns>
+        /// <returns>unsigned int (SL_SUCCESS if successful; an error code if unsuccessful; with state -1, the current state, 1 or 0)</returns>
         public uint VLSsetGraceRequestFlag(int state)
         {
             // Starts at 0 so the general catch can tell whether the native call returned a status
@@ -27,10 +27,10 @@ namespace SentinelRMSCore
             uint api_status = 0;
             try
             {
-                // With -1 the current state is only read, yet a zero status is all that comes
-                // back, so this wrapper gives the caller no way to see that state.
+                // With -1 the current state is only read, and the native call answers it (1 or 0)
+                // in place of a status, so a 1 is returned to the caller, not thrown.
                 api_status = LSAPI.VLSsetGraceRequestFlag(state);
-                if (api_status == 0)
+                if (api_status == 0 || (state == -1 && api_status == 1))
                     return api_status;
                 else
                     throw new RMSLicenseCoreException(api_status, GetErrorMsgString(api_status));
